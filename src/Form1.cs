@@ -27,6 +27,15 @@ namespace AutoSkype
         public Skype _insSP = null;
         public SkypeClass _cSP = null;
 
+        public Form1()
+        {
+            InitializeComponent();
+            _cSP = new SkypeClass();
+            _insSP = _cSP;
+            _cSP.AttachmentStatus += AttchmentHandler;
+            Closing += new CancelEventHandler(myCancelHandler);
+        }
+
         protected override void Dispose(bool disposing)
         {
             if (disposing && (components != null))
