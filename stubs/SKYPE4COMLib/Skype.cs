@@ -1,6 +1,6 @@
 // Stand-in for the Skype client's COM library (SKYPE4COMLib), which can't be had here.
 // It keeps the state of one client and reports each change of it on the thread that created it;
-// lines on standard input drive the client as its own user would: start, quit.
+// lines on standard input drive the client as its own user would: start, quit, call HANDLE.
 using System;
 using System.Threading;
 
@@ -27,24 +27,31 @@ namespace SKYPE4COMLib
         }
     }
 
-    // No call rings yet.
     public class Call
     {
+        internal SkypeClass skype;
+        internal int id;
+        internal TCallStatus status;
         public string PartnerHandle { get; internal set; }
 
         public void Answer()
         {
+            if (status != TCallStatus.clsRinging)
+                throw new InvalidOperationException("Call " + id + " is not ringing.");
+            skype.Report(this, TCallStatus.clsInProgress);
         }
     }
 
     public class SkypeClass : Skype
     {
         public event Action<TAttachmentStatus> AttachmentStatus;
+        public event Action<Call, TCallStatus> CallStatus;
 
         readonly SynchronizationContext ui = SynchronizationContext.Current;
         readonly Client client = new Client();
         TAttachmentStatus? status;
         bool attached;
+        int calls;
 
         public SkypeClass()
         {
@@ -86,6 +93,8 @@ namespace SKYPE4COMLib
                 client.IsRunning = attached = false;
                 Report(TAttachmentStatus.apiAttachNotAvailable);
             }
+            if (words[0] == "call" && words.Length == 2)
+                Report(new Call { skype = this, id = ++calls, PartnerHandle = words[1] }, TCallStatus.clsRinging);
         }
 
         void Report(TAttachmentStatus s)
@@ -94,6 +103,13 @@ namespace SKYPE4COMLib
             status = s;
             Console.WriteLine("attachment: " + s);
             ui.Post(_ => { if (AttachmentStatus != null) AttachmentStatus(s); }, null);
+        }
+
+        internal void Report(Call call, TCallStatus s)
+        {
+            call.status = s;
+            Console.WriteLine("call " + call.id + " from " + call.PartnerHandle + ": " + s);
+            ui.Post(_ => { if (CallStatus != null) CallStatus(call, s); }, null);
         }
     }
 }
