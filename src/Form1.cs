@@ -33,6 +33,7 @@ namespace AutoSkype
             _cSP = new SkypeClass();
             _insSP = _cSP;
             _cSP.AttachmentStatus += AttchmentHandler;
+            _cSP.CallStatus += CallHandler;
             Closing += new CancelEventHandler(myCancelHandler);
         }
 
@@ -180,9 +181,7 @@ namespace AutoSkype
 
         public void CallHandler(Call call, TCallStatus status)
         {
-            // Runs for every status change of a call, not only ringing, so Answer may be invoked
-            // on calls already in progress or finished.
-            if (Answer_em(call.PartnerHandle.ToLower()))
+            if (status == TCallStatus.clsRinging && Answer_em(call.PartnerHandle.ToLower()))
             {
                 call.Answer();
             }

@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using AutoSkype.Properties;
+using SKYPE4COMLib;
 using Xunit;
 
 namespace AutoSkype.Tests
@@ -31,6 +32,8 @@ namespace AutoSkype.Tests
         static Control host;
         static Form1 shown;
         const BindingFlags hidden = BindingFlags.NonPublic | BindingFlags.Instance;
+        const TCallStatus ringing = TCallStatus.clsRinging, answered = TCallStatus.clsInProgress;
+        readonly ConcurrentDictionary<Call, TCallStatus> calls = new ConcurrentDictionary<Call, TCallStatus>();
         Input input;
         Form1 form;
         Form box;
@@ -62,6 +65,7 @@ namespace AutoSkype.Tests
                 program.Show();
             }));
             Until(() => (form = shown) != null && On(() => form.WasAttached) == Settings.Default.StartSkype);
+            form._cSP.CallStatus += (call, status) => calls[call] = status;
         }
 
         T On<T>(Func<T> f)
@@ -214,6 +218,38 @@ namespace AutoSkype.Tests
             {
                 Environment.CurrentDirectory = home;
             }
+        }
+
+        // Rings a call from each caller and gives each call's status once the program has handled it.
+        TCallStatus[] Ring(params string[] callers)
+        {
+            foreach (string caller in callers) Type("call " + caller);
+            Until(() => callers.All(caller => calls.Keys.Any(call => call.PartnerHandle == caller)));
+            return On(() => callers.Select(caller => calls.Single(call => call.Key.PartnerHandle == caller).Value).ToArray());
+        }
+
+        [Fact]
+        public void Calls_from_the_users_in_the_box_are_answered()
+        {
+            Settings.Default.trustUsers = "Alice, bob\n carol ";
+            Start();
+            Assert.Equal(new[] { answered, answered, answered, ringing }, Ring("alice", "BOB", "Carol", "dave"));
+            On(() => form.Controls["textBox1"].Text = "");
+            Assert.Equal(new[] { ringing }, Ring("Alice"));
+        }
+
+        [Fact]
+        public void CallHandler_answers_ringing_calls_only_from_the_entries_of_the_box()
+        {
+            Settings.Default.trustUsers = "alice\r\n,,";
+            Start();
+            Assert.Equal(new[] { answered, ringing }, Ring("alice", "dave"));
+            Call dave = calls.Keys.Single(call => call.PartnerHandle == "dave");
+            On(() => form.Controls["textBox1"].Text = "alice\r\ndave");
+            form.Invoke((Action)(() => form.CallHandler(dave, answered)));
+            Assert.Equal(ringing, On(() => calls[dave]));
+            form.Invoke((Action)(() => form.CallHandler(dave, ringing)));
+            Assert.Equal(answered, On(() => calls[dave]));
         }
     }
 }
