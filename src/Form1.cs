@@ -189,10 +189,9 @@ namespace AutoSkype
 
         private bool Answer_em(string caller)
         {
-            string m_Str = textBox1.Text;
             // Entries may be separated by commas or line breaks; a CRLF leaves a trailing carriage
             // return, which the Trim below removes. Blank entries never match a non-empty handle.
-            string[] TrustUsers = m_Str.Split(new Char[] { ',', '\n' });
+            string[] TrustUsers = textBox1.Text.Split(new Char[] { ',', '\n' });
 
             foreach (string c in TrustUsers)
             {
